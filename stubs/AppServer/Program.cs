@@ -74,13 +74,6 @@ namespace AppServer
 			return string.Join(", ", Enumerable.Repeat("?", cantidad));
 		}
 
-		private static object[] Resto(object[] datos)
-		{
-			object[] resto = new object[datos.Length - 1];
-			Array.Copy(datos, 1, resto, 0, resto.Length);
-			return resto;
-		}
-
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
 			List<object> errores = new List<object>();
@@ -154,7 +147,7 @@ namespace AppServer
 
 		public int Generic(object[] pDataIN, out object[] pDataOUT)
 		{
-			pDataOUT = Ejecutar((string)pDataIN[0], Resto(pDataIN));
+			pDataOUT = Ejecutar((string)pDataIN[0], pDataIN.Skip(1).ToArray());
 			return pDataOUT.Length;
 		}
 
@@ -196,7 +189,7 @@ namespace AppServer
 			pStError = "";
 			try
 			{
-				pDataOUT = Ejecutar((string)pDataIN[0], Resto(pDataIN));
+				pDataOUT = Ejecutar((string)pDataIN[0], pDataIN.Skip(1).ToArray());
 				return 0;
 			}
 			catch (SqliteException e)

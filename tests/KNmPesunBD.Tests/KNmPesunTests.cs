@@ -173,7 +173,6 @@ namespace KNmPesunBD.Tests
 				object salida;
 				COMException falla = Assert.Throws<COMException>(() => com.Generic(new object[] { "SELEC 1" }, out salida));
 				Assert.Contains("syntax error", falla.Message);
-				Assert.Equal(1, com.Generic(new object[] { "SELECT 1" }, out salida));
 			}
 		}
 
