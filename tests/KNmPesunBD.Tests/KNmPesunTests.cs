@@ -90,6 +90,12 @@ namespace KNmPesunBD.Tests
 				object[] fallas = (object[])com.AS_ApplyUpdates("CLIENTES", delta, 0, out errores, ref propietario);
 				Assert.Equal(1, errores);
 				Assert.Contains("2 columns", (string)fallas[0]);
+
+				servidor.Senal("STOP");
+				delta = new object[] { new object[] { null, "Veinte" } };
+				Assert.Throws<COMException>(() => com.AS_ApplyUpdates("CLIENTES", delta, 0, out errores, ref propietario));
+				servidor.Senal("CONT");
+				Assert.Equal(new object[] { new object[] { 1L } }, Consultar(com, "SELECT COUNT(*) FROM CLIENTES WHERE NOMBRE = 'Veinte'"));
 			}
 		}
 
@@ -151,6 +157,11 @@ namespace KNmPesunBD.Tests
 				string error;
 				Assert.Equal(1, com.EjecutarSQL(new object[] { "SELEC 1" }, out salida, out error));
 				Assert.Contains("syntax error", error);
+
+				servidor.Senal("STOP");
+				Assert.Throws<COMException>(() => com.EjecutarSQL(new object[] { "INSERT INTO CLIENTES (NOMBRE) VALUES ('Treinta')" }, out salida, out error));
+				servidor.Senal("CONT");
+				Assert.Equal(new object[] { new object[] { 1L } }, Consultar(com, "SELECT COUNT(*) FROM CLIENTES WHERE NOMBRE = 'Treinta'"));
 			}
 		}
 

@@ -57,6 +57,14 @@ INSERT INTO CLIENTES VALUES (1, 'Uno'), (2, 'Dos'), (3, 'Tres');";
 		}
 
 		/// <summary>
+		/// Envía una señal al servidor: STOP lo deja sin responder, CONT lo reanuda.
+		/// </summary>
+		public void Senal(string senal)
+		{
+			Process.Start("kill", "-" + senal + " " + proceso.Id).WaitForExit();
+		}
+
+		/// <summary>
 		/// Crea KNmPesun como lo hace el programa Delphi: Set_Appserver y ProgramLogin.
 		/// </summary>
 		public KNmPesun Conectar()

@@ -64,14 +64,9 @@ namespace KNmPesunBD
 				else
 					return data2;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException exp)
 			{
-				InicializaServer();
-				object data2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-				if (data2 == null)
-					return DBNull.Value;
-				else
-					return data2;
+				throw new COMException(exp.GetType().FullName + Message);
 			}
 			catch (Exception exp)
 			{
@@ -474,14 +469,9 @@ namespace KNmPesunBD
 				pDataOUT = pDataOut;
 				return rtnEjecutarSQL;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException exp)
 			{
-				InicializaServer();
-				object[] pData = (object[])pDataIN;
-				object[] pDataOut;
-				int rtnEjecutarSQL = com.EjecutarSQL(pData, out pDataOut, out pStError);
-				pDataOUT = pDataOut;
-				return rtnEjecutarSQL;
+				throw new COMException(exp.GetType().FullName + "  " + Message);
 			}
 			catch (Exception exp)
 			{
