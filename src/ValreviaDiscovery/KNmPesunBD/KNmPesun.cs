@@ -19,25 +19,25 @@ namespace KNmPesunBD
 		private object g_data_in = null;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_servidor;
+		private string g_puerto;
 		/// <summary>
 		/// Metodo que en caso de perder la conexion con el servidor la vuelve a inicializar.
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_servidor, g_puerto);
 			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 			{
 				throw new COMException(g_Txterror);
 			}
 		}
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string puerto)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
-			com = new ServiceWrapper<IKNmPesunWCF>(valueA, valueB).Channel;
+			g_servidor = servidor;
+			g_puerto = puerto;
+			com = new ServiceWrapper<IKNmPesunWCF>(servidor, puerto).Channel;
 		}
 
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)

@@ -10,12 +10,12 @@ namespace ValreviaDiscovery
 		public T Channel { get; private set; }
 
 		/// <summary>
-		/// valueA es el nombre del servidor y valueB su puerto; el servicio se llama como el contrato T.
+		/// Canal a net.tcp://servidor:puerto/T; el servicio se llama como el contrato T.
 		/// </summary>
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string servidor, string puerto)
 		{
 			NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-			EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+			EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
 			Channel = new ChannelFactory<T>(binding, address).CreateChannel();
 		}
 	}
