@@ -14,7 +14,7 @@ namespace KNmPesunBD
 	public class KNmPesun : IKNmPesun, IAppServer, IDisposable
 	{
 		private IKNmPesunWCF com;
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 		//Parámetros Autoconexion
 		private object g_data_in = null;
 		private object g_data_out;
@@ -66,7 +66,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -148,7 +148,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -173,7 +173,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -199,7 +199,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -224,7 +224,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -248,7 +248,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -312,11 +312,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + Message);
+				throw new COMException(exp.GetType().FullName + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -335,11 +335,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -358,11 +358,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -385,11 +385,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -411,11 +411,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -435,11 +435,11 @@ namespace KNmPesunBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
@@ -471,7 +471,7 @@ namespace KNmPesunBD
 			}
 			catch (TimeoutException exp)
 			{
-				throw new COMException(exp.GetType().FullName + "  " + Message);
+				throw new COMException(exp.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (Exception exp)
 			{
