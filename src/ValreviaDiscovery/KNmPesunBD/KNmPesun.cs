@@ -402,8 +402,7 @@ namespace KNmPesunBD
 			try
 			{
 				object[] pData = (object[])pDataIN;
-				int rtnGenerarRMT = com.GenerarRMT(pData);
-				return rtnGenerarRMT;
+				return com.GenerarRMT(pData);
 			}
 			catch (FaultException e)
 			{
